@@ -34,7 +34,8 @@ namespace EstateInheritor.Example
                     else if (words[0] == "wait")
                         scene.Wait(float.Parse(words[1], CultureInfo.InvariantCulture));
                     else
-                        Find(scene.root.transform, words[0]).SendMessage(words[1], words.Length > 2 ? words[2] : null);
+                        (Find(scene.root.transform, words[0]) ?? throw new ArgumentException($"no object named {words[0]}"))
+                            .SendMessage(words[1], words.Length > 2 ? words[2] : null);
                 }
                 catch (Exception e)
                 {
@@ -53,7 +54,7 @@ namespace EstateInheritor.Example
                 if (found != null)
                     return found;
             }
-            return parent.gameObject.name == "Scene" ? throw new ArgumentException($"no object named {name}") : null;
+            return null;
         }
 
         /// <summary>
