@@ -20,10 +20,15 @@ namespace DG.Tweening
         private TweenCallback onComplete;
 
         /// <summary>
-        /// Stops the tween where it is; it never completes.
+        /// Stops the tween where it is; with complete, it first takes its end value and completes.
         /// </summary>
-        public void Kill()
+        public void Kill(bool complete = false)
         {
+            if (complete && !killed)
+            {
+                apply(1f);
+                onComplete?.Invoke();
+            }
             killed = true;
         }
 

@@ -104,6 +104,11 @@ namespace UnityEngine.Audio
 
         public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
     }
+
+    public class AudioMixerGroup : Object
+    {
+        public AudioMixer audioMixer;
+    }
 }
 
 namespace TMPro

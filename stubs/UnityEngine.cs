@@ -86,6 +86,21 @@ namespace UnityEngine
         internal Object Copy() => (Object)MemberwiseClone();
 
         /// <summary>
+        /// A destroyed object equals null, as in Unity.
+        /// </summary>
+        public static bool operator ==(Object x, Object y)
+        {
+            bool xNull = x is null || x.destroyed, yNull = y is null || y.destroyed;
+            return xNull || yNull ? xNull && yNull : ReferenceEquals(x, y);
+        }
+
+        public static bool operator !=(Object x, Object y) => !(x == y);
+
+        public override bool Equals(object other) => base.Equals(other);
+
+        public override int GetHashCode() => base.GetHashCode();
+
+        /// <summary>
         /// Clones a GameObject with its children and its components' fields, under the parent.
         /// References inside the clone point into it; listeners added at run time are not copied.
         /// </summary>
@@ -107,7 +122,7 @@ namespace UnityEngine
                     }
                 }
                 if (component is MonoBehaviour behaviour)
-                    behaviour.awoken = behaviour.started = false;
+                    behaviour.awoken = behaviour.started = behaviour.live = false;
             }
             copy.transform.SetParent(parent, false);
             return (T)(Object)copy;
@@ -125,8 +140,8 @@ namespace UnityEngine
             {
                 foreach (var behaviour in go.Behaviours(false))
                 {
-                    if (behaviour.awoken && behaviour.enabled && behaviour.gameObject.activeInHierarchy)
-                        behaviour.Send("OnDisable");
+                    if (behaviour.live)
+                        behaviour.Disable();
                     if (behaviour.awoken)
                         behaviour.Send("OnDestroy");
                 }
@@ -196,8 +211,8 @@ namespace UnityEngine
                 return;
             if (!value && activeInHierarchy)
             {
-                foreach (var behaviour in Behaviours(true).Where(b => b.awoken && b.enabled))
-                    behaviour.Send("OnDisable");
+                foreach (var behaviour in Behaviours(true).Where(b => b.live))
+                    behaviour.Disable();
             }
             active = value;
             Awaken();
@@ -217,7 +232,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Awake runs once, when the component's GameObject is first active in the hierarchy.
+        /// Awake runs once, when the component's GameObject is first active in the hierarchy;
+        /// OnEnable then, and each time it is active again.
         /// </summary>
         internal void Awaken()
         {
@@ -229,6 +245,11 @@ namespace UnityEngine
                 {
                     behaviour.awoken = true;
                     behaviour.Send("Awake");
+                }
+                if (behaviour.awoken && !behaviour.live && behaviour.enabled && behaviour.gameObject.activeInHierarchy)
+                {
+                    behaviour.live = true;
+                    behaviour.Send("OnEnable");
                 }
             }
         }
@@ -305,6 +326,13 @@ namespace UnityEngine
     {
         internal bool awoken;
         internal bool started;
+        internal bool live;
+
+        internal void Disable()
+        {
+            live = false;
+            Send("OnDisable");
+        }
 
         internal bool Send(string method, object value = null)
         {
@@ -348,6 +376,11 @@ namespace UnityEngine
                 rect.sizeDelta = new Vector2(rect.sizeDelta.x, height);
             }
         }
+    }
+
+    public class AudioSource : Behaviour
+    {
+        public Audio.AudioMixerGroup outputAudioMixerGroup;
     }
 
     public class SpriteRenderer : Component

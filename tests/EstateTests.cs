@@ -123,6 +123,11 @@ namespace EstateInheritor.Tests
             Press("Далее");
             Assert.Equal("Колокол звонит над полями.", Lines().Last());
             Assert.False(scene.ink.characterIconImage.enabled);
+
+            // The last line holds only a tag, so the story ends on a blank line.
+            Press("Далее");
+            Assert.Equal(2, Lines().Count);
+            Assert.DoesNotContain("Далее", ButtonLabels());
         }
 
         [Fact]
@@ -189,7 +194,14 @@ namespace EstateInheritor.Tests
         public void TheBackgroundFollowsTheContentHeight()
         {
             Send(scene.buildings[0], "OnMouseDown");
-            foreach (var step in new Action[] { () => { }, () => Press("Далее") })
+            Action reopenAndScrollAfterALaterLayout = () =>
+            {
+                Press("Закрыть");
+                Send(scene.buildings[0], "OnMouseDown");
+                scene.ink.contentContainer.sizeDelta = new Vector2(400, 390);
+                scene.ink.scrollRect.normalizedPosition = Vector2.zero;
+            };
+            foreach (var step in new Action[] { () => { }, () => Press("Далее"), reopenAndScrollAfterALaterLayout })
             {
                 step();
                 float before = BackgroundOffset;
@@ -201,12 +213,16 @@ namespace EstateInheritor.Tests
         }
 
         [Fact]
-        public void TheBackgroundStaysWhenItsAnimationIsOff()
+        public void WithoutAnimationTheBackgroundTakesItsTargetAndLeavesASharedMaterial()
         {
+            var shared = new Material(Shader.Find("UI/Default"));
+            scene.background.material = shared;
             scene.ink.backgroundScrollImage.SetAnimationEnabled(false);
             Send(scene.buildings[0], "OnMouseDown");
-            scene.Wait(1f);
-            Assert.Equal(0f, BackgroundOffset);
+            Assert.Equal(110f / 200f - 1f, shared.mainTextureOffset.y, 4);
+
+            StandIn.ClearScene();
+            Assert.False(shared == null);
         }
 
         [Fact]
@@ -217,6 +233,7 @@ namespace EstateInheritor.Tests
             scene.Wait(0);
             Assert.True(first.GetAwaiter().IsCompleted);
             Assert.False(await first);
+            Assert.Equal("Перейти в следующую эпоху?", scene.epochUI.upperTextbox.text);
             Press("Да");
             Assert.True(second.GetAwaiter().IsCompleted);
             Assert.True(await second);

@@ -6,7 +6,7 @@ namespace EstateInheritor
     /// <summary>
     /// Helper component for AudioMixer volume control
     /// </summary>
-    [RequireComponent(typeof(AudioMixer))]
+    [RequireComponent(typeof(AudioSource))]
     public class AudioMixerHelper : MonoBehaviour
     {
         public AudioMixer mixer;
@@ -18,7 +18,7 @@ namespace EstateInheritor
 
         private void Reset()
         {
-            mixer = GetComponent<AudioMixer>();
+            mixer = GetComponent<AudioSource>().outputAudioMixerGroup?.audioMixer;
         }
 
         /// <summary>

@@ -33,6 +33,7 @@ namespace EstateInheritor
         {
             yesButton?.onClick.RemoveListener(OnYesClicked);
             noButton?.onClick.RemoveListener(OnNoClicked);
+            cts?.Dispose();
         }
 
         private void OnYesClicked()
@@ -91,6 +92,7 @@ namespace EstateInheritor
 
             // Cancel any previous confirmation
             cts?.Cancel();
+            cts?.Dispose();
             // Linked so cancelling either the caller's token or a later confirmation ends this
             // wait.
             cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
@@ -114,7 +116,12 @@ namespace EstateInheritor
             }
             catch (System.OperationCanceledException)
             {
-                ClearUpperText();
+                // A newer confirmation keeps the panel and its prompt; a cancelled caller ends both.
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    HideConfirmation();
+                    ClearUpperText();
+                }
                 return false;
             }
         }

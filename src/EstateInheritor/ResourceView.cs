@@ -40,11 +40,11 @@ namespace EstateInheritor
 
         public void AnimateToValue(int newValue)
         {
-            // Kill existing tweens
+            // Kill existing tweens; the punch completes first, so the icon is back at its scale
             if (valueTween != null)
                 valueTween.Kill();
             if (punchTween != null)
-                punchTween.Kill();
+                punchTween.Kill(true);
 
             // Killing the old count leaves displayValue wherever it stopped, so a new count starts
             // from that midway number. The killed tween never runs OnComplete, so listeners hear

@@ -144,9 +144,9 @@ namespace InkUI
 
             // Continue the story
             var text = story.Continue();
-            // Skips at most one blank line; a second blank line in a row still reaches
-            // DisplayStoryLine, which ignores only an empty string.
-            if (string.IsNullOrWhiteSpace(text))
+            // Skips at most one blank line, if the story goes on after it; a second blank line in
+            // a row still reaches DisplayStoryLine, which ignores only an empty string.
+            if (string.IsNullOrWhiteSpace(text) && story.canContinue)
             {
                 text = story.Continue();
             }
@@ -403,7 +403,7 @@ namespace InkUI
             // (0, 0) is the bottom-left of the scroll range, where the newest line appears.
             scrollRect.normalizedPosition = new Vector2(0, 0);
             // Force an immediate sync using the known final content height (no extra frame delay)
-            backgroundScrollImage.RecalculateTargetScrollPosition();
+            if (backgroundScrollImage != null) backgroundScrollImage.RecalculateTargetScrollPosition();
         }
 
 

@@ -37,6 +37,7 @@ namespace InkUI
 
         private ScrollRect scrollRect;
         private Material backgroundMaterial;
+        private bool ownsMaterial;
         private float currentScrollPosition;
         private float targetScrollPosition;
         /// <summary>
@@ -81,13 +82,13 @@ namespace InkUI
                 {
                     // Made here and owned by this component; OnDestroy destroys it.
                     backgroundMaterial = new Material(Shader.Find("UI/Default"));
+                    ownsMaterial = true;
                     backgroundMaterial.mainTexture = backgroundTexture;
                     backgroundRawImage.material = backgroundMaterial;
                 }
                 else
                 {
-                    // A material that is already assigned is shared, and OnDestroy destroys it as
-                    // well.
+                    // A material that is already assigned is shared, so OnDestroy leaves it.
                     backgroundMaterial = backgroundRawImage.material;
                 }
                 
@@ -97,8 +98,13 @@ namespace InkUI
                     backgroundMaterial.mainTextureScale = new Vector2(textureTiling, textureTiling);
                 }
             }
-            
-            // Listen for scroll changes to update UV offset
+        }
+
+        /// <summary>
+        /// Listens for scroll changes to update the UV offset while enabled; OnDisable stops.
+        /// </summary>
+        private void OnEnable()
+        {
             scrollRect.onValueChanged.AddListener(OnScrollValueChanged);
         }
 
@@ -138,11 +144,11 @@ namespace InkUI
 
         private void Update()
         {
-            if (!enableAnimation || backgroundRawImage == null || backgroundMaterial == null)
+            if (backgroundRawImage == null || backgroundMaterial == null)
                 return;
                 
             // Smoothly animate the background position to match target position
-            if (Mathf.Abs(currentScrollPosition - targetScrollPosition) > animationSpeed * Time.deltaTime)
+            if (enableAnimation && Mathf.Abs(currentScrollPosition - targetScrollPosition) > animationSpeed * Time.deltaTime)
             {
                 currentScrollPosition = Mathf.Lerp(
                     currentScrollPosition, 
@@ -153,6 +159,12 @@ namespace InkUI
                 currentScrollPosition %= 1f;
                 
                 // Apply the UV offset
+                backgroundMaterial.mainTextureOffset = new Vector2(uvOffset.x, currentScrollPosition + uvOffset.y);
+            }
+            else if (currentScrollPosition != targetScrollPosition)
+            {
+                // Without animation, or within one step of the target, the target is taken as is.
+                currentScrollPosition = targetScrollPosition;
                 backgroundMaterial.mainTextureOffset = new Vector2(uvOffset.x, currentScrollPosition + uvOffset.y);
             }
         }
@@ -218,8 +230,7 @@ namespace InkUI
         }
 
         /// <summary>
-        /// The listener is added in Awake but removed here, so after a disable and re-enable scroll
-        /// events no longer update the target.
+        /// Removes the scroll listener that OnEnable adds.
         /// </summary>
         private void OnDisable()
         {
@@ -232,7 +243,7 @@ namespace InkUI
         private void OnDestroy()
         {
             // Clean up material if we created it
-            if (backgroundMaterial != null && Application.isPlaying)
+            if (ownsMaterial && backgroundMaterial != null && Application.isPlaying)
             {
                 Destroy(backgroundMaterial);
             }

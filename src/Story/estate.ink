@@ -1,5 +1,5 @@
 // The estate's story: one knot for each building's thread. A line starting with $ and a
-// character id is spoken by that character (see CharacterConfig).
+// character id is spoken by that character (see CharacterConfig). Tags (# ...) show nothing.
 VAR current_epoch = ""
 
 === mill ===
@@ -13,4 +13,5 @@ $ml Добро пожаловать на мельницу, наследник.
 === chapel ===
 $pr Тише, наследник. Здесь молятся.
 Колокол звонит над полями.
+# звук: колокол
 -> END
