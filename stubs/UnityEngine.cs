@@ -62,7 +62,7 @@ namespace UnityEngine
 
         public static void Add(Func<bool> step)
         {
-            if (instance == null || instance.destroyed)
+            if (instance == null)
                 instance = new GameObject("[FrameCallbacks]").AddComponent<FrameCallbacks>();
             instance.steps.Add(step);
         }
@@ -134,7 +134,7 @@ namespace UnityEngine
         /// </summary>
         public static void Destroy(Object obj)
         {
-            if (obj == null || obj.destroyed)
+            if (obj == null)
                 return;
             if (obj is GameObject go)
             {
@@ -246,7 +246,7 @@ namespace UnityEngine
                     behaviour.awoken = true;
                     behaviour.Send("Awake");
                 }
-                if (behaviour.awoken && !behaviour.live && behaviour.enabled && behaviour.gameObject.activeInHierarchy)
+                if (!behaviour.live && behaviour.enabled && behaviour.gameObject.activeInHierarchy)
                 {
                     behaviour.live = true;
                     behaviour.Send("OnEnable");
