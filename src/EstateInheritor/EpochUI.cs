@@ -103,7 +103,7 @@ namespace EstateInheritor
 
             if (upperTextbox != null)
             {
-                upperTextbox.text = $"Перейти в следующую эпоху?";
+                upperTextbox.text = "Перейти в следующую эпоху?";
                 upperTextbox.gameObject.SetActive(true);
             }
             

@@ -157,8 +157,7 @@ namespace InkUI
             // click.
             if (afterSelection && story.canContinue)
             {
-                var post = story.Continue();
-                DisplayStoryLine(post);
+                DisplayStoryLine(story.Continue());
             }
 
             // Display choices or continue button
@@ -220,10 +219,8 @@ namespace InkUI
 
                     // Format: "Name: dialogue" with consistent coloring
                     // Both name and dialogue should be colored the same way
-                    string formattedText = $"<b><color=#{config.ColorHex}>{config.characterName}</color></b>: " +
-                                          $"<color=#{config.ColorHex}>{actualDialogue}</color>";
-
-                    return formattedText;
+                    return $"<b><color=#{config.ColorHex}>{config.characterName}</color></b>: " +
+                           $"<color=#{config.ColorHex}>{actualDialogue}</color>";
                 }
             }
 
