@@ -398,7 +398,7 @@ namespace InkUI
             // before scrolling.
             Canvas.ForceUpdateCanvases();
             // (0, 0) is the bottom-left of the scroll range, where the newest line appears.
-            scrollRect.normalizedPosition = new Vector2(0, 0);
+            scrollRect.normalizedPosition = Vector2.zero;
             // Force an immediate sync using the known final content height (no extra frame delay)
             if (backgroundScrollImage != null) backgroundScrollImage.RecalculateTargetScrollPosition();
         }

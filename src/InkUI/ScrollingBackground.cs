@@ -130,7 +130,7 @@ namespace InkUI
             float viewportHeight = scrollRect.viewport.rect.height;
             // Keeps the fractional part of content height over viewport height. Example: 2600 /
             // 800 = 3.25, giving 0.25.
-            targetScrollPosition = (contentHeight) / (viewportHeight) % 1;
+            targetScrollPosition = contentHeight / viewportHeight % 1;
             
             // Steps down a whole unit when the target is above current so the lerp moves downward;
             // the wrap at 1 keeps the visible tiling the same.
